@@ -52,24 +52,24 @@ namespace EVMEMEX.Modbus
 
         #region FCU Original Functions
 
-        public void ReadHoldingRegisters(byte deviceAddress, ushort startRegister, ushort registersCount, out ushort[] registersValues)
+        public void ReadHoldingRegisters(byte deviceAddress, ushort registerAddress, ushort registerCount, out ushort[] registerValues)
         {
-            registersValues = null;
+            registerValues = null;
             // Function code, byte count and two bytes per register, as in standard Modbus FC3. For
             // example, 10 registers give 2 + 20 = 22.
-            int expectedResponsePDULength = 2 + (2 * (int)registersCount);
+            int expectedResponsePDULength = 2 + (2 * (int)registerCount);
             try
             {
                 byte[] reqFrame;
 
-                ModbusFunctionPDU.BuildRequest_Fc3(startRegister, registersCount, out reqFrame);
+                ModbusFunctionPDU.BuildRequest_Fc3(registerAddress, registerCount, out reqFrame);
 
                 byte[] responseFrame;
                 // Goes straight to SendRequest, so there is no retry and no function-code check
                 // here beyond what AnalyzeResponse_Fc3 does.
                 SendRequest(deviceAddress, reqFrame, out responseFrame, expectedResponsePDULength);
 
-                ModbusFunctionPDU.AnalyzeResponse_Fc3(responseFrame, out registersValues);
+                ModbusFunctionPDU.AnalyzeResponse_Fc3(responseFrame, out registerValues);
             }
             catch (Exception ex)
             {
@@ -79,7 +79,7 @@ namespace EVMEMEX.Modbus
             }
         }
 
-        public void WriteMultipleRegisters(byte deviceAddress, ushort startRegister, ushort registers, ushort[] values)
+        public void WriteMultipleRegisters(byte deviceAddress, ushort registerAddress, ushort registerCount, ushort[] registerValues)
         {
             // Function code plus echoed start address and register count, two bytes each.
             int expectedResponsePDULength = 5;
@@ -88,7 +88,7 @@ namespace EVMEMEX.Modbus
             {
                 byte[] reqFrame;
 
-                ModbusFunctionPDU.BuildRequest_Fc16(startRegister, values, out reqFrame);
+                ModbusFunctionPDU.BuildRequest_Fc16(registerAddress, registerValues, out reqFrame);
 
                 byte[] responseFrame;
                 SendRequest(deviceAddress, reqFrame, out responseFrame, expectedResponsePDULength);

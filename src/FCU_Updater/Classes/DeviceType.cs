@@ -14,6 +14,7 @@ namespace FCU_Updater.Classes
         LP,
         CP,
         TP,
-        UNKNOWN
+        UNKNOWN,
+        SMA4
     }
 }

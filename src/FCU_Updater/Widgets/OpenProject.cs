@@ -523,9 +523,9 @@ namespace FCU_Updater.Widgets
         {
             // Identify if protocol is BACnet, Modbus, or Gateway
             if (config.Element("project").Element("protocol").Value.ToString().Contains("Gateway"))
-                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnet_Gateway : Protocol.Modbus_Gateway;
+                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnetIP_Gateway : Protocol.ModbusTCP_Gateway;
             else
-                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnet : Protocol.Modbus;
+                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnetMSTP : Protocol.ModbusRTU;
         }
 
         /// <summary>
