@@ -8,8 +8,7 @@ namespace FCU_Updater.Tests
 {
     public class NVActionsFormTests
     {
-        static T Find<T>(Control parent, string text) where T : Control =>
-            parent.Controls.Cast<Control>().SelectMany(c => new[] { c as T }.Concat(new[] { Find<T>(c, text) })).FirstOrDefault(c => c != null && c.Text == text);
+        static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
         [Fact]
         public void OkWithAnActionChosenGivesItsCommand()
@@ -17,8 +16,8 @@ namespace FCU_Updater.Tests
             using (var form = new NVActionsForm())
             {
                 form.Show();
-                Find<RadioButton>(form, "Copy values from User to NV").Checked = true;
-                Find<Button>(form, "Ok").PerformClick();
+                Find<RadioButton>(form, "NVActionButton_3_Copy values from User to NV").Checked = true;
+                Find<Button>(form, "BTN_OK").PerformClick();
 
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.Equal(SpecialCommands.COPY_FROM_USER_TO_NV, form.SelectedCommand);
@@ -31,8 +30,8 @@ namespace FCU_Updater.Tests
             using (var form = new NVActionsForm())
             {
                 form.Show();
-                Find<RadioButton>(form, "Set NV in Auto").Checked = true;
-                Find<Button>(form, "Cancel").PerformClick();
+                Find<RadioButton>(form, "NVActionButton_4_Set NV in Auto").Checked = true;
+                Find<Button>(form, "BTN_Cancel").PerformClick();
 
                 Assert.Equal(DialogResult.Cancel, form.DialogResult);
                 Assert.Null(form.SelectedCommand);
