@@ -18,9 +18,9 @@ namespace FcuBusSimulator
 
         public virtual byte[] Handle(byte[] pdu)
         {
-            int start = Word(pdu, 1), count = Word(pdu, 3);
             if (pdu[0] != 3 && pdu[0] != 16)
                 return new byte[] { (byte)(pdu[0] | 0x80), 1 };
+            int start = Word(pdu, 1), count = Word(pdu, 3);
             if (count < 1 || start + count > Registers.Length)
                 return new byte[] { (byte)(pdu[0] | 0x80), 2 };
 

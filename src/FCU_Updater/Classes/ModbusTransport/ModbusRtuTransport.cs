@@ -81,7 +81,7 @@ namespace FCU_Updater.Classes.ModbusTransport
         /// <summary>
         /// CRC-16 with the Modbus polynomial 0xA001 (reflected 0x8005), starting from 0xFFFF.
         /// </summary>
-        public static ushort Crc16(byte[] data, int length)
+        private static ushort Crc16(byte[] data, int length)
         {
             ushort crc = 0xFFFF;
             for (int i = 0; i < length; i++)
