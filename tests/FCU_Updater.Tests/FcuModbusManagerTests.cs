@@ -16,7 +16,6 @@ using static FCU_Updater.Tests.TestBus;
 
 namespace FCU_Updater.Tests
 {
-    [Collection("program folder")]
     public class FcuModbusManagerTests : IDisposable
     {
         readonly TestBus bus = new TestBus();

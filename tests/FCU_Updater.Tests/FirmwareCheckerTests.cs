@@ -9,7 +9,6 @@ using static FCU_Updater.Classes.FirmwareChecker;
 
 namespace FCU_Updater.Tests
 {
-    [Collection("program folder")]
     public class FirmwareCheckerTests : IDisposable
     {
         readonly TestFirmwareServer server = new TestFirmwareServer();

@@ -13,7 +13,6 @@ using static FCU_Updater.Tests.TestBus;
 
 namespace FCU_Updater.Tests
 {
-    [Collection("program folder")]
     public class MainFormTests : IDisposable
     {
         readonly TestFirmwareServer server = new TestFirmwareServer();

@@ -7,14 +7,12 @@ using System;
 using System.IO;
 using Xunit;
 
+// Tests run one at a time: many share the program's folder (its firmware catalogues and log), and
+// Mono's Windows Forms can't start forms on several threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FCU_Updater.Tests
 {
-    /// <summary>
-    /// Tests that use the program's folder (its firmware catalogues and log) run one at a time.
-    /// </summary>
-    [CollectionDefinition("program folder")]
-    public class ProgramFolderCollection { }
-
     /// <summary>
     /// A simulated bus served on a loopback port, its devices' files in a folder of the test's.
     /// </summary>
