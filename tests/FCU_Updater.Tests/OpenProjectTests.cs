@@ -3,6 +3,7 @@ using FCU_Updater.Classes.Storage;
 using FCU_Updater.Widgets;
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace FCU_Updater.Tests
@@ -98,6 +99,24 @@ namespace FCU_Updater.Tests
             Assert.Equal(7, backup.MacAddress);
             Assert.Equal(new Version(2, 3), backup.Backups["g1"].Value);
             Assert.Equal(Path.Combine(folder, "g2", "7.sab"), backup.Backups["g2"].Key);
+        }
+
+        [Fact]
+        public void RecentProjectsOutlastAReload()
+        {
+            var settings = Properties.Settings.Default;
+            // Start as the program first does, with no list stored.
+            settings.RecentProjects = null;
+            settings.Save();
+            settings.Reload();
+            settings.RecentProjects.Add(folder);
+            settings.Save();
+
+            settings.Reload();
+
+            Assert.Contains(folder, settings.RecentProjects.Cast<string>());
+            settings.RecentProjects.Remove(folder);
+            settings.Save();
         }
 
         void WriteBackup(string guid, string firmwareVersion, params int[] macAddresses)

@@ -17,5 +17,15 @@ namespace FCU_Updater.Properties
             get { return (StringCollection)this["RecentProjects"]; }
             set { this["RecentProjects"] = value; }
         }
+
+        /// <summary>
+        /// OpenProject changes RecentProjects in place, and Mono saves a collection changed that
+        /// way as empty; assigning it again makes the save write the current list.
+        /// </summary>
+        public override void Save()
+        {
+            this["RecentProjects"] = RecentProjects;
+            base.Save();
+        }
     }
 }
