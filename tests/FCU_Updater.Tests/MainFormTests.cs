@@ -80,6 +80,35 @@ namespace FCU_Updater.Tests
         }
 
         [Fact]
+        public void OnlyTheDeviceInTheBootloaderGetsFirmwareWithoutApplication()
+        {
+            bus.Connect().SendToBootloader(new FcuDevice { MacAddress = 2 });
+            var devices = Open();
+            Assert.Equal(DeviceType.FCU_BOOT, devices[0].DeviceType);
+
+            Run(UploadOption.UploadFirmwareWithoutApplicationToGetFcuOutOfBootloader, devices);
+
+            Assert.Equal("FCU 2.4 firmwareWithoutApplication", File.ReadAllText(fcu.FilePath(SimulatedController.FIRMWARE_FILE)));
+            Assert.False(fcu.InBootloader);
+            Assert.False(File.Exists(fcu18.FilePath("/system/update/update.bin")));
+        }
+
+        [Fact]
+        public void CustomApplicationFollowsTheLatestFirmware()
+        {
+            form.customApplication = Path.Combine(bus.Folder, "custom.sab");
+            File.WriteAllBytes(form.customApplication, Bytes(250));
+            form.customApplicationWithFirmware = true;
+
+            Run(UploadOption.UploadCustomApplicationAndFirmwareOptionally, Open());
+
+            Assert.Equal("FCU 2.4 firmwareWithoutApplication", File.ReadAllText(fcu.FilePath(SimulatedController.FIRMWARE_FILE)));
+            Assert.Equal("FCU18 2.4.1 FCU18firmware", File.ReadAllText(fcu18.FilePath("/system/update/update.bin")));
+            Assert.Equal(Bytes(250), File.ReadAllBytes(fcu.FilePath("/app.sab")));
+            Assert.Equal(Bytes(250), File.ReadAllBytes(fcu18.FilePath("/app.sab")));
+        }
+
+        [Fact]
         public void BackupIsWrittenInTheLayoutOpenProjectReads()
         {
             File.WriteAllBytes(fcu.FilePath("app.sab"), Bytes(200));
