@@ -56,7 +56,9 @@ namespace FirmwareServer
                 string file = Path.Combine(folder, Uri.UnescapeDataString(path).TrimStart('/'));
                 bool found = File.Exists(file);
                 byte[] body = found ? File.ReadAllBytes(file) : Encoding.ASCII.GetBytes("Not found");
-                byte[] header = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n",
+                // Each connection answers one request; through a proxy, Mono's client keeps the
+                // connection for the next request unless Proxy-Connection says close.
+                byte[] header = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0}\r\nContent-Length: {1}\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n",
                     found ? "200 OK" : "404 Not Found", body.Length));
                 Console.WriteLine("{0} {1}", found ? 200 : 404, path);
                 stream.Write(header, 0, header.Length);
