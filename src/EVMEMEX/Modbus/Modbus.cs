@@ -175,7 +175,7 @@ namespace EVMEMEX.Modbus
                     dataBytes.Add((byte)values[i]);
                 }
 
-                BuildAndSend(deviceAddress, FunctionCode_FCU.WYSYLANIE_KODU_PROGRAMU_WIEKSZEGO_NIZ_64K, dataBytes.ToArray(), out byte[] responseFrame, expectedResponsePDULength);
+                BuildAndSend(deviceAddress, FunctionCode_FCU.SEND_FILE_SMALLER_THAN_64K, dataBytes.ToArray(), out byte[] responseFrame, expectedResponsePDULength);
 
                 // Any status other than 0 throws and is wrapped by the catch below.
                 CheckEVMEMEXResponseOk(responseFrame[EVMEMEX_RESPONSE_STATUS_POSITION]);
