@@ -1,6 +1,8 @@
 using FCU_Updater.Classes;
 using FCU_Updater.Classes.Storage;
 using System;
+using System.Collections.Concurrent;
+using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -16,15 +18,22 @@ namespace FCU_Updater.Tests
         public void Dispose() => server.Dispose();
 
         [Fact]
-        public async Task FirstCheckDownloadsEverythingAndASecondFindsNothingNew()
+        public void FirstCheckDownloadsEverythingAndASecondFindsNothingNew()
         {
-            Assert.Equal(FirmwareCheckerWorkFinishedMessages.OperationCompleted, await TestFirmwareServer.Check());
+            var checker = new FirmwareChecker();
+            var results = new BlockingCollection<object>();
+            RunWorkerCompletedEventHandler completed = (sender, e) => results.Add(e.Error ?? e.Result);
+            checker.PerformFirmwareCheck(completed);
+            Assert.Equal(FirmwareCheckerWorkFinishedMessages.OperationCompleted, results.Take());
 
             Assert.Equal("sedona/lib/sedonac.jar", File.ReadAllText(Path.Combine(PathHelper.AppPath, "sedona", "lib", "sedonac.jar")));
             Assert.Equal("FCU 2.4 firmwareWithoutApplication", File.ReadAllText(Path.Combine(PathHelper.AppPath, "firmwares", "FCU", "2.4", "firmwareWithoutApplication.bin")));
             Assert.Equal("FCU 2.4 sys", File.ReadAllText(Path.Combine(PathHelper.AppPath, "sedona", "manifests", "sys", "sys.bin")));
             Assert.Equal("TP 1.2 TPFirmwarePath", File.ReadAllText(new FirmwareChecker().TPGetLatestFirmwareFile()));
-            Assert.Equal(FirmwareCheckerWorkFinishedMessages.NoNewFirmwares, await TestFirmwareServer.Check());
+            // Started again, the same checker checks and reports once.
+            checker.PerformFirmwareCheck(completed);
+            Assert.Equal(FirmwareCheckerWorkFinishedMessages.NoNewFirmwares, results.Take());
+            Assert.False(results.TryTake(out _, 1000));
         }
 
         [Fact]
@@ -43,11 +52,17 @@ namespace FCU_Updater.Tests
         }
 
         [Fact]
-        public async Task UnreachableServerReportsNoNecessaryFiles()
+        public async Task UnreachableServerReportsWhetherTheFilesAreHere()
         {
+            IWebProxy serverProxy = WebRequest.DefaultWebProxy;
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
 
             Assert.Equal(FirmwareCheckerWorkFinishedMessages.NoNecessaryFiles, await TestFirmwareServer.Check());
+
+            WebRequest.DefaultWebProxy = serverProxy;
+            await TestFirmwareServer.Check();
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+            Assert.Equal(FirmwareCheckerWorkFinishedMessages.NoInternetButNecessaryFilesExist, await TestFirmwareServer.Check(onlyCheck: true));
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace FCU_Updater.Classes
         /// </summary>
         public void PerformFirmwareCheck()
         {
+            worker.DoWork -= new DoWorkEventHandler(FirmwareChecker_DoWork);
             worker.DoWork += new DoWorkEventHandler(FirmwareChecker_DoWork);
             worker.WorkerSupportsCancellation = true;
             if (!worker.IsBusy)
@@ -126,7 +127,9 @@ namespace FCU_Updater.Classes
         public void PerformFirmwareCheck(RunWorkerCompletedEventHandler completed, bool onlyCheck = false)
         {
             onlyCheckFirmwares = onlyCheck;
+            worker.DoWork -= new DoWorkEventHandler(FirmwareChecker_DoWork);
             worker.DoWork += new DoWorkEventHandler(FirmwareChecker_DoWork);
+            worker.RunWorkerCompleted -= completed;
             worker.RunWorkerCompleted += completed;
             worker.WorkerSupportsCancellation = true;
             if (!worker.IsBusy)
@@ -141,11 +144,19 @@ namespace FCU_Updater.Classes
             if (onlyCheckFirmwares && File.Exists(FCUfirmwareXmlLocalPath) && File.Exists(FCU18firmwareXmlLocalPath) && File.Exists(LPfirmwareXmlLocalPath) && File.Exists(CPfirmwareXmlLocalPath) && File.Exists(TPfirmwareXmlLocalPath))
             {
                 bool isNewFirmware = false;
-                isNewFirmware |= CheckIfThereIsNewFCUFirmware();
-                isNewFirmware |= CheckIfThereIsNewFCU18Firmware();
-                isNewFirmware |= CheckIfThereIsNewLPFirmware();
-                isNewFirmware |= CheckIfThereIsNewCPFirmware();
-                isNewFirmware |= CheckIfThereIsNewTPFirmware();
+                try
+                {
+                    isNewFirmware |= CheckIfThereIsNewFCUFirmware();
+                    isNewFirmware |= CheckIfThereIsNewFCU18Firmware();
+                    isNewFirmware |= CheckIfThereIsNewLPFirmware();
+                    isNewFirmware |= CheckIfThereIsNewCPFirmware();
+                    isNewFirmware |= CheckIfThereIsNewTPFirmware();
+                }
+                catch (WebException)
+                {
+                    e.Result = FirmwareCheckerWorkFinishedMessages.NoInternetButNecessaryFilesExist;
+                    return;
+                }
 
                 e.Result = isNewFirmware
                     ? FirmwareCheckerWorkFinishedMessages.NewFirmwaresAvailableToDownload
@@ -316,10 +327,12 @@ namespace FCU_Updater.Classes
             }
             catch (WebException)
             {
+                reader.Close();
                 throw;
             }
             catch
             {
+                reader.Close();
                 return false;
             }
 
@@ -429,6 +442,7 @@ namespace FCU_Updater.Classes
             }
             catch
             {
+                reader.Close();
                 return false;
             }
 
@@ -919,7 +933,7 @@ namespace FCU_Updater.Classes
                 }
             }
 
-            if (!firmwares.ContainsKey(version))
+            if (fw != null && !firmwares.ContainsKey(version))
             {
                 firmwares.Add(version, fw);
             }
@@ -1032,7 +1046,7 @@ namespace FCU_Updater.Classes
         /// <returns>latest FCU18 firmware file name</returns>
         public string FCU18GetLatestFirmwareFile()
         {
-            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCUfirmwaresLocal, FirmwareExtaractor);
+            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCU18firmwaresLocal, FirmwareExtaractor);
         }
 
         /// <summary>
@@ -1041,7 +1055,7 @@ namespace FCU_Updater.Classes
         /// <returns>latest FCU18 application file name</returns>
         public string FCU18GetLatestApplicationFile()
         {
-            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCUfirmwaresLocal, ApplicationExtractor);
+            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCU18firmwaresLocal, ApplicationExtractor);
         }
 
         Dictionary<string, string> GetLatestManifestsFromFile(string xmlPath)

@@ -533,7 +533,7 @@ namespace FCU_Updater.Classes.FcuManager
             // offset.
             byte[] buffer = new byte[fileSize];
             uint start_position = 0;
-            do
+            while (start_position < fileSize)
             {
                 byte chunkSize = (byte)Math.Min(singlePacketSize, fileSize - start_position);
 
@@ -542,7 +542,7 @@ namespace FCU_Updater.Classes.FcuManager
 
                 start_position += chunkSize;
                 OnReportProgress?.Invoke((int)(100 * start_position / fileSize)); 
-            } while (start_position < fileSize);
+            }
 
             return buffer;
         }
