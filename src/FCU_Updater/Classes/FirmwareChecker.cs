@@ -164,7 +164,7 @@ namespace FCU_Updater.Classes
             }
             else
             {
-                if (!CheckNeccesaryFiles())
+                if (!CheckNecessaryFiles())
                 {
                     e.Result = FirmwareCheckerWorkFinishedMessages.NoNecessaryFiles;
                     return;
@@ -459,8 +459,7 @@ namespace FCU_Updater.Classes
                 {
                     if (!cfp.firmwaresLocal.ContainsKey(onlineFw.Key))
                     {
-                        XDocument actFw;
-                        actFw = XDocument.Load(cfp.firmwaresLocalPath);
+                        XDocument actFw = XDocument.Load(cfp.firmwaresLocalPath);
 
                         using (WebClient webClient = new WebClient())
                         {
@@ -758,7 +757,7 @@ namespace FCU_Updater.Classes
             }
         }
 
-        bool CheckNeccesaryFiles()
+        bool CheckNecessaryFiles()
         {
             CheckAndCreateFolder(Path.Combine(sedonaLocalPath, "apps"));
             CheckAndCreateFolder(Path.Combine(sedonaLocalPath, "bin"));
@@ -1032,11 +1031,11 @@ namespace FCU_Updater.Classes
         {
             if (!withApplication)
             {
-                return GetLatestFile(MainForm.DevType.FCU, FCUfirmwareXmlLocalPath, FCUfirmwaresLocal, FirmwareExtaractor);
+                return GetLatestFile(MainForm.DevType.FCU, FCUfirmwareXmlLocalPath, FCUfirmwaresLocal, FirmwareExtractor);
             }
             else
             {
-                return GetLatestFile(MainForm.DevType.FCU, FCUfirmwareXmlLocalPath, FCUfirmwaresLocal, FirmwareWithApplicationExtaractor);
+                return GetLatestFile(MainForm.DevType.FCU, FCUfirmwareXmlLocalPath, FCUfirmwaresLocal, FirmwareWithApplicationExtractor);
             }
         }
 
@@ -1046,7 +1045,7 @@ namespace FCU_Updater.Classes
         /// <returns>latest FCU18 firmware file name</returns>
         public string FCU18GetLatestFirmwareFile()
         {
-            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCU18firmwaresLocal, FirmwareExtaractor);
+            return GetLatestFile(MainForm.DevType.FCU18, FCU18firmwareXmlLocalPath, FCU18firmwaresLocal, FirmwareExtractor);
         }
 
         /// <summary>
@@ -1111,7 +1110,7 @@ namespace FCU_Updater.Classes
         /// <returns>latest LP firmware file name</returns>
         public string LPGetLatestFirmwareFile()
         {
-            return GetLatestFile(MainForm.DevType.LP, LPfirmwareXmlLocalPath, LPfirmwaresLocal, FirmwareExtaractor);
+            return GetLatestFile(MainForm.DevType.LP, LPfirmwareXmlLocalPath, LPfirmwaresLocal, FirmwareExtractor);
         }
 
         /// <summary>
@@ -1120,7 +1119,7 @@ namespace FCU_Updater.Classes
         /// <returns>latest CP firmware file name</returns>
         public string CPGetLatestFirmwareFile()
         {
-            return GetLatestFile(MainForm.DevType.CP, CPfirmwareXmlLocalPath, CPfirmwaresLocal, FirmwareExtaractor);
+            return GetLatestFile(MainForm.DevType.CP, CPfirmwareXmlLocalPath, CPfirmwaresLocal, FirmwareExtractor);
         }
 
         /// <summary>
@@ -1129,17 +1128,17 @@ namespace FCU_Updater.Classes
         /// <returns>latest TP firmware file name</returns>
         public string TPGetLatestFirmwareFile()
         {
-            return GetLatestFile(MainForm.DevType.TP, TPfirmwareXmlLocalPath, TPfirmwaresLocal, FirmwareExtaractor);
+            return GetLatestFile(MainForm.DevType.TP, TPfirmwareXmlLocalPath, TPfirmwaresLocal, FirmwareExtractor);
         }
 
 
 
-        private string FirmwareWithApplicationExtaractor(MainForm.DevType deviceType, KeyValuePair<Version, Firmware> fw)
+        private string FirmwareWithApplicationExtractor(MainForm.DevType deviceType, KeyValuePair<Version, Firmware> fw)
         {
             return deviceType == MainForm.DevType.FCU ? fw.Value.FirmwareWithApplication : null;
         }
 
-        private string FirmwareExtaractor(MainForm.DevType deviceType, KeyValuePair<Version, Firmware> fw)
+        private string FirmwareExtractor(MainForm.DevType deviceType, KeyValuePair<Version, Firmware> fw)
         {
             switch (deviceType)
             {
@@ -1210,11 +1209,10 @@ namespace FCU_Updater.Classes
                 ParseXml(reader, FCUfirmwaresLocal);
                 reader.Close();
 
-                Version chosenVersion = versionOfFirmware;
                 string returnValue = string.Empty;
                 foreach (KeyValuePair<Version, Firmware> pair in FCUfirmwaresLocal)
                 {
-                    if (pair.Key == chosenVersion)
+                    if (pair.Key == versionOfFirmware)
                     {
                         returnValue = pair.Value.FirmwareWithoutApplication;
                         break;
@@ -1247,11 +1245,10 @@ namespace FCU_Updater.Classes
                 ParseXml(reader, FCU18firmwaresLocal);
                 reader.Close();
 
-                Version chosenVersion = versionOfFirmware;
                 string returnValue = string.Empty;
                 foreach (KeyValuePair<Version, Firmware> pair in FCU18firmwaresLocal)
                 {
-                    if (pair.Key == chosenVersion)
+                    if (pair.Key == versionOfFirmware)
                     {
                         returnValue = pair.Value.FCU18firmware;
                         break;
