@@ -21,8 +21,7 @@ namespace FCU_Updater.Classes.FcuManager
         private const int FCU_APPLICATION_SAVE_TIME = 1000;
         private const int TIME_TO_ENTER_BOOTLOADER = 5000;
         /// <summary>
-        /// Besides being a 100 ms pause, this value is the multiplier for every progress percentage
-        /// and the bootloader poll interval. Changing it alters all three.
+        /// Also the interval at which a device entering the bootloader is polled.
         /// </summary>
         private const int TIME_AFTER_FILE_UPLOAD = 100;
         private const int TIME_AFTER_RESET_DEVICE = 4000;
@@ -69,8 +68,8 @@ namespace FCU_Updater.Classes.FcuManager
                 // Percentage of the range scanned. For example, start 1, stop 11, at address 6
                 // gives 50. A single-address range reports 100 at once.
                 int progressPercentage = stopAddress == startAddress
-                    ? TIME_AFTER_FILE_UPLOAD
-                    : TIME_AFTER_FILE_UPLOAD * (macAddress - startAddress) / (stopAddress - startAddress);
+                    ? 100
+                    : 100 * (macAddress - startAddress) / (stopAddress - startAddress);
                 OnReportProgress?.Invoke(fcuModbusDevices.Count, progressPercentage);
             }
 
@@ -121,9 +120,9 @@ namespace FCU_Updater.Classes.FcuManager
             {
                 // FCU18 devices add a third version part from register 29.
                 modbus.ReadHoldingRegisters(device.GetMacAddress(), registerAddress: 29, registerCount: 1, out ushort[] regValues_29);
-                var fmVersion_TBRS = regValues_29[0];
+                var fmVersion_3 = regValues_29[0];
 
-                return new Version(fmVersion_1, fmVersion_2, fmVersion_TBRS);
+                return new Version(fmVersion_1, fmVersion_2, fmVersion_3);
             }
 
             return new Version(fmVersion_1, fmVersion_2);
@@ -148,8 +147,8 @@ namespace FCU_Updater.Classes.FcuManager
                 if (values == null) return false;
                 // The low byte 110 is an FCU in firmware. 238 is the same type with the bootloader
                 // bit set (110 + 128).
-                if ((byte)(values[0] & 0xFF) == 110
-                    || (byte)(values[0] & 0xFF) == 238)
+                if ((values[0] & 0xFF) == ProductTypes.eldaLio_FCU
+                    || (values[0] & 0xFF) == (ProductTypes.eldaLio_FCU | ProductTypes.BOOTLOADER_BIT_ON))
                     return true;
             }
 
@@ -283,15 +282,13 @@ namespace FCU_Updater.Classes.FcuManager
         public void SetDefault(FcuDevice device)
         {
             byte deviceAddress = device.GetMacAddress();
-            // 1023 is 0x03FF, the DEFAULT_SETTINGS command.
-            modbus.WriteMultipleRegisters(deviceAddress, registerAddress: 0, registerCount: 1, registerValues: new ushort[] { 1023 });
+            modbus.WriteMultipleRegisters(deviceAddress, registerAddress: 0, registerCount: 1, registerValues: new ushort[] { (ushort)SpecialCommands.DEFAULT_SETTINGS });
         }
 
         public void ResetDevice(FcuDevice device)
         {
             byte deviceAddress = device.GetMacAddress();
-            // 511 is 0x01FF, the RESET_DEVICE command.
-            modbus.WriteMultipleRegisters(deviceAddress, registerAddress: 0, registerCount: 1, registerValues: new ushort[] { 511 });
+            modbus.WriteMultipleRegisters(deviceAddress, registerAddress: 0, registerCount: 1, registerValues: new ushort[] { (ushort)SpecialCommands.RESET_DEVICE });
         }
 
         public void SendSpecialCommand(FcuDevice device, SpecialCommands command)
@@ -304,7 +301,7 @@ namespace FCU_Updater.Classes.FcuManager
         {
             // For example, 300 bytes in 128-byte packets gives 3 packets of 128, 128 and 44 bytes.
             // An empty file gives no packets.
-            var packetNumber = (int)Math.Ceiling((decimal)fileBytes.Length / (decimal)singlePacketSize);
+            var packetNumber = (int)Math.Ceiling((decimal)fileBytes.Length / singlePacketSize);
             filePackets = new byte[packetNumber][];
 
             int bytesCount = singlePacketSize;
@@ -325,13 +322,13 @@ namespace FCU_Updater.Classes.FcuManager
             int deviceType = regValue & 0xFF;
             switch (deviceType)
             {
-                case 110:
+                case ProductTypes.eldaLio_FCU:
                     ushort subDeviceType = ReadDeviceSubtype(device);
                     // Register 28 tells FCU18 apart from the older FCU, which shares type 110.
                     device.DeviceType = (subDeviceType == 64536) ? DeviceType.FCU18 : DeviceType.FCU;
                     break;
 
-                case 238:
+                case ProductTypes.eldaLio_FCU | ProductTypes.BOOTLOADER_BIT_ON:
                     device.DeviceType = DeviceType.FCU_BOOT;
                     break;
 
@@ -402,7 +399,7 @@ namespace FCU_Updater.Classes.FcuManager
                 modbus.SendFilePart_DeviceInBootloader(macAddress, packetAddress, filePackets[i]);
                 // Reports 100*i/count before the last packet finishes. For example, 3 packets
                 // report 0, 33 and 66.
-                OnReportProgress?.Invoke(TIME_AFTER_FILE_UPLOAD * i / filePackets.Length);
+                OnReportProgress?.Invoke(100 * i / filePackets.Length);
             }
 
             Thread.Sleep(TIME_AFTER_FILE_UPLOAD);
@@ -440,7 +437,7 @@ namespace FCU_Updater.Classes.FcuManager
                 // The length of the packet being sent is passed explicitly, so a shorter last
                 // packet is described correctly.
                 modbus.SendFilePart_DeviceInFirmware(deviceAddress, packetAddress, (byte)(filePackets[i].Length), filePackets[i]);
-                OnReportProgress?.Invoke(TIME_AFTER_FILE_UPLOAD * i / filePackets.Length);
+                OnReportProgress?.Invoke(100 * i / filePackets.Length);
             }
 
             Thread.Sleep(TIME_AFTER_FILE_UPLOAD);
@@ -500,7 +497,7 @@ namespace FCU_Updater.Classes.FcuManager
 
             // Only the bootloader type byte 238 counts; firmware mode and other types return
             // false.
-            if ((values[0] & 0xFF) == 238) 
+            if ((values[0] & 0xFF) == (ProductTypes.eldaLio_FCU | ProductTypes.BOOTLOADER_BIT_ON)) 
                 return true;
 
             return false;

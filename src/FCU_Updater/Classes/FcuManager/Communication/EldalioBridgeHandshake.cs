@@ -34,7 +34,7 @@ namespace FCU_Updater.Classes.FcuManager.Communication
                 modbus.ReadHoldingRegisters(macAddress, registerAddress: 0, registerCount: 1, out ushort[] regValues);
 
                 // The low byte 0x7F (127) is the bridge product type.
-                if (((byte)((uint)regValues[0])) == 0x7F) return true;
+                if ((byte)regValues[0] == ProductTypes.eldaLio_MODBUS_BRIDGE) return true;
                 else return false;
             }
             catch
