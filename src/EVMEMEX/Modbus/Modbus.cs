@@ -57,7 +57,7 @@ namespace EVMEMEX.Modbus
             registerValues = null;
             // Function code, byte count and two bytes per register, as in standard Modbus FC3. For
             // example, 10 registers give 2 + 20 = 22.
-            int expectedResponsePDULength = 2 + (2 * (int)registerCount);
+            int expectedResponsePDULength = 2 + (2 * registerCount);
             try
             {
                 byte[] reqFrame;
@@ -329,8 +329,7 @@ namespace EVMEMEX.Modbus
                 
                 // Reply data is just the 4-byte size with no status byte. BitConverter uses
                 // machine order, little-endian on Windows, so 00 10 00 00 reads as 4096.
-                int position = 0;
-                return BitConverter.ToInt32(responseFrame, position);
+                return BitConverter.ToInt32(responseFrame, 0);
             }
             catch (Exception ex)
             {
@@ -374,7 +373,7 @@ namespace EVMEMEX.Modbus
                 CheckFCU18FileOperationResponseStatus(responseBytes);
 
                 // The handle is the 4 bytes after the status byte.
-                return (FCU18FileHandler)BitConverter.ToUInt32(responseBytes, 1);
+                return BitConverter.ToUInt32(responseBytes, 1);
             }
             catch (Exception ex)
             {
@@ -497,9 +496,7 @@ namespace EVMEMEX.Modbus
 
                     // expectedResponseLength counts the function code byte, so the data must be
                     // one byte shorter. For example, 6 means 5 data bytes.
-                    int dataByteCount = 1;
-
-                    CheckDataLength(responseData, expectedResponseLength - dataByteCount, "Invalid data length");
+                    CheckDataLength(responseData, expectedResponseLength - 1, "Invalid data length");
                     return;
                 }
                 catch (Exception _ex) { 
