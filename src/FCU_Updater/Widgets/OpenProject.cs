@@ -71,9 +71,9 @@ namespace FCU_Updater.Widgets
 		/// </summary>
 		private void AddRecentProjectsFromSettingsToComboBox()
 		{
-			StringCollection tempList = Properties.Settings.Default.RecentProjects;
-			listOfRecentProjects = new string[tempList.Count];
-			tempList.CopyTo(listOfRecentProjects, 0);
+			StringCollection recentProjects = Properties.Settings.Default.RecentProjects;
+			listOfRecentProjects = new string[recentProjects.Count];
+			recentProjects.CopyTo(listOfRecentProjects, 0);
 			// Settings keep the newest project last (OK_Click re-adds it at the end), so reversing
 			// puts it first. The combo items stay index-aligned with this array, which
 			// cb_RecentProjects_SelectedIndexChanged relies on.
@@ -82,19 +82,15 @@ namespace FCU_Updater.Widgets
             //Getting the names of directories
             /* The following code has been added to make sure that all projects are visible
              * in the dropdown list */
-            List<string> temp = new List<string>();
+            List<string> directoryNames = new List<string>();
             foreach(string item in listOfRecentProjects)
             {
                 // Stored entries are project folders, so "C:\Projects\Hall" shows as "Hall".
-                temp.Add(System.IO.Path.GetFileName(item));
+                directoryNames.Add(System.IO.Path.GetFileName(item));
             }
 
-            string[] directoryNamesArray = temp.ToArray();
-
-
-
             cb_RecentProjects.Items.Clear();
-			cb_RecentProjects.Items.AddRange(directoryNamesArray);
+			cb_RecentProjects.Items.AddRange(directoryNames.ToArray());
 
 			if (cb_RecentProjects.Items.Count == 0)
 			{
@@ -141,10 +137,9 @@ namespace FCU_Updater.Widgets
 			}
 
 			//Add to recent project in settings
-			StringCollection RecentList = Properties.Settings.Default.RecentProjects;
 			// The project is moved to the end so it shows first after the reverse in
 			// AddRecentProjectsFromSettingsToComboBox. Duplicates are never stored.
-			if (RecentList.Contains(ProjectLocation) == false)
+			if (Properties.Settings.Default.RecentProjects.Contains(ProjectLocation) == false)
 			{
                 //Ako ne postoji u listi, dodajemo ga
 				Properties.Settings.Default.RecentProjects.Add(ProjectLocation);
@@ -233,7 +228,7 @@ namespace FCU_Updater.Widgets
             //Getting all backups from config.ELDALIO
 			foreach (var backup in xDocument.Element("project").Element("backups").Descendants("backup"))
 			{
-				backupGuids.Add(backup.Value.ToString());
+				backupGuids.Add(backup.Value);
 			}
             //Loading backups from GUIDs
 			foreach (var backupGuid in backupGuids)
@@ -250,7 +245,7 @@ namespace FCU_Updater.Widgets
 					{
 						Backup oneBackupFile = new Backup();
 						// Throws on text that is not numeric or is above 65535.
-						UInt16 macAddress = Convert.ToUInt16(device.Element("macAddress").Value.ToString());
+						UInt16 macAddress = Convert.ToUInt16(device.Element("macAddress").Value);
 
 						// All backups of one MAC address go into a single Backup entry, across
 						// every GUID.
@@ -268,14 +263,14 @@ namespace FCU_Updater.Widgets
 								// MAC, for example when a GUID is listed twice in the config.
 								fullList[indexOfIteratingBackup].Backups.Add(backupGuid,
 									new KeyValuePair<string, Version>(backupPath,
-									new Version(device.Element("firmwareVersion").Value.ToString())));
+									new Version(device.Element("firmwareVersion").Value)));
 							}
 							else
 							{
 								oneBackupFile.MacAddress = macAddress;
 								oneBackupFile.Backups.Add(backupGuid,
 									new KeyValuePair<string, Version>(backupPath,
-									new Version(device.Element("firmwareVersion").Value.ToString())));
+									new Version(device.Element("firmwareVersion").Value)));
 								fullList.Add(oneBackupFile);
 							}
 						}
@@ -483,7 +478,7 @@ namespace FCU_Updater.Widgets
         /// <param name="config"></param>
         private void SetComPort(XDocument config)
         {
-            ComPort = config.Element("project").Element("comPort").Value.ToString();
+            ComPort = config.Element("project").Element("comPort").Value;
         }
 
         /// <summary>
@@ -493,7 +488,7 @@ namespace FCU_Updater.Widgets
         private void SetBaudRate(XDocument config)
         {
             // Throws on text that is not numeric or falls outside the UInt32 range.
-            Baudrate = Convert.ToUInt32(config.Element("project").Element("baudrate").Value.ToString());
+            Baudrate = Convert.ToUInt32(config.Element("project").Element("baudrate").Value);
         }
 
         /// <summary>
@@ -502,7 +497,7 @@ namespace FCU_Updater.Widgets
         /// <param name="config"></param>
         private void SetParityBits(XDocument config)
         {
-            ParityBits = config.Element("project").Element("parityBits").Value.ToString();
+            ParityBits = config.Element("project").Element("parityBits").Value;
         }
 
         /// <summary>
@@ -512,7 +507,7 @@ namespace FCU_Updater.Widgets
         private void SetSoftwareBacnetID(XDocument config)
         {
             // Throws on text that is not numeric or falls outside the Int32 range.
-            SoftwareBacnetId = Convert.ToInt32(config.Element("project").Element("softwareBacnetId").Value.ToString());
+            SoftwareBacnetId = Convert.ToInt32(config.Element("project").Element("softwareBacnetId").Value);
         }
 
         /// <summary>
@@ -522,10 +517,10 @@ namespace FCU_Updater.Widgets
         private void SetProtocol(XDocument config)
         {
             // Identify if protocol is BACnet, Modbus, or Gateway
-            if (config.Element("project").Element("protocol").Value.ToString().Contains("Gateway"))
-                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnetIP_Gateway : Protocol.ModbusTCP_Gateway;
+            if (config.Element("project").Element("protocol").Value.Contains("Gateway"))
+                SelectedProtocol = config.Element("project").Element("protocol").Value.Contains("BACnet") ? Protocol.BACnetIP_Gateway : Protocol.ModbusTCP_Gateway;
             else
-                SelectedProtocol = config.Element("project").Element("protocol").Value.ToString().Contains("BACnet") ? Protocol.BACnetMSTP : Protocol.ModbusRTU;
+                SelectedProtocol = config.Element("project").Element("protocol").Value.Contains("BACnet") ? Protocol.BACnetMSTP : Protocol.ModbusRTU;
         }
 
         /// <summary>
@@ -537,7 +532,7 @@ namespace FCU_Updater.Widgets
             XElement fileTransferSpeedElement = config.Element("project").Element("bacnetFileTransferSpeed");
 
             // Older configs lack this element and get "Slow".
-            BacnetFileTransferSpeed = fileTransferSpeedElement != null ? fileTransferSpeedElement.Value.ToString() : "Slow";
+            BacnetFileTransferSpeed = fileTransferSpeedElement != null ? fileTransferSpeedElement.Value : "Slow";
         }
 
         /// <summary>
@@ -547,16 +542,16 @@ namespace FCU_Updater.Widgets
         private void SetIPConfigurations(XDocument config)
         {
             IPAddress = config.Element("project").Element("IPAddress") != null ? 
-                config.Element("project").Element("IPAddress").Value.ToString() : "192.168.1.123";
+                config.Element("project").Element("IPAddress").Value : "192.168.1.123";
 
             PortNumber = config.Element("project").Element("portNumber") != null ?
-                config.Element("project").Element("portNumber").Value.ToString() : "0";
+                config.Element("project").Element("portNumber").Value : "0";
         }
 
         private void SetIPAdapter(XDocument config)
         {
-            XElement Element = config.Element("project").Element("IPAdapter");
-            IPAdapter = Element != null ? Element.Value.ToString() : "NONE";
+            XElement adapterElement = config.Element("project").Element("IPAdapter");
+            IPAdapter = adapterElement != null ? adapterElement.Value : "NONE";
         }
 
         /// <summary>
@@ -614,10 +609,10 @@ namespace FCU_Updater.Widgets
                 // have two to four numeric parts.
                 FcuDevice fcu = new FcuDevice()
                 {
-                    Name = device.Element("name").Value.ToString(),
-                    FirmwareVersion = new Version(device.Element("firmwareVersion").Value.ToString()),
+                    Name = device.Element("name").Value,
+                    FirmwareVersion = new Version(device.Element("firmwareVersion").Value),
                     MacAddress = UInt16.Parse(device.Element("macAddress").Value),
-                    DeviceBacnetId = Convert.ToUInt32(device.Element("bacnetId").Value.ToString()),
+                    DeviceBacnetId = Convert.ToUInt32(device.Element("bacnetId").Value),
                     ApplicationStatus = SedonaVirtualMachineStatusHelper.SvmStatus.EMPTY_STRING,
                     SourceNetworkNumber = SourceNetworkNumber
                 };
